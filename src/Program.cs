@@ -29,6 +29,11 @@ namespace WelriVo
             int result = CurrentProcessChecker.CheckCurrentProcess();
             if (0 == result)
             {
+                // A helper library loaded during the process check may have failed validation.
+                if (AssemblyValidationResult != 0)
+                {
+                    return AssemblyValidationResult;
+                }
                 return HPSACommand.CommandEntry.Run(args);
             }
             else
@@ -73,8 +78,9 @@ namespace WelriVo
                     {
                         AssemblyValidationResult = 3;
                     }
-                    else
+                    else if (!Validation.VerifyHPSignature(args.LoadedAssembly.Location))
                     {
+                        AssemblyValidationResult = 4;
                         return;
                     }
                 }
@@ -89,9 +95,7 @@ namespace WelriVo
             }
             else if (args.LoadedAssembly.FullName.Contains("HP.SupportFramework.Common"))
             {
-                string hpsacommanDllPath = Path.Combine(SupportAssistantCommon.ProgramFilesPath, @"HP\HP Support Framework\Resources\HP.SupportFramework.Common.dll");
-
-                if (!Validation.VerifyHPSignature(hpsacommanDllPath))
+                if (!Validation.VerifyHPSignature(args.LoadedAssembly.Location))
                 {
                     AssemblyValidationResult = 6;
                     return;
