@@ -64,17 +64,17 @@ namespace WelriVo
 
             if (args.LoadedAssembly.FullName.Contains("HPSACommand"))
             {
-                string hpCommonDllPath = Path.Combine(SupportAssistantCommon.ProgramFilesPath, @"HP\HP Support Framework\Resources\HPSACommand.dll");
-                if (string.Compare(hpCommonDllPath, args.LoadedAssembly.Location, true) != 0)
+                string hpsaCommandDllPath = Path.Combine(SupportAssistantCommon.ProgramFilesPath, @"HP\HP Support Framework\Resources\HPSACommand.dll");
+                if (string.Compare(hpsaCommandDllPath, args.LoadedAssembly.Location, true) != 0)
                 {
-                    string hpCommonDllResourcePath = @"^C:\\Program Files\\WindowsApps\\AD2F1837.HPSupportAssistant_\d+(\.\d+){0,3}_(x64|x86)__v10z8vjag6ke6\\www\\HPSFCopy\\Resources\\HPSACommand.dll$";
+                    string hpsaCommandDllResourcePath = @"^C:\\Program Files\\WindowsApps\\AD2F1837.HPSupportAssistant_\d+(\.\d+){0,3}_(x64|x86)__v10z8vjag6ke6\\www\\HPSFCopy\\Resources\\HPSACommand.dll$";
                     string drive = Path.GetPathRoot(Environment.SystemDirectory);
                     drive = drive.Substring(0, 1);
                     // Replaces the leading drive letter with the system drive, as the process
                     // check does.
-                    hpCommonDllResourcePath = hpCommonDllResourcePath.Replace("^C", "^" + drive);
+                    hpsaCommandDllResourcePath = hpsaCommandDllResourcePath.Replace("^C", "^" + drive);
 
-                    if (!Regex.IsMatch(args.LoadedAssembly.Location, hpCommonDllResourcePath, RegexOptions.IgnoreCase))
+                    if (!Regex.IsMatch(args.LoadedAssembly.Location, hpsaCommandDllResourcePath, RegexOptions.IgnoreCase))
                     {
                         AssemblyValidationResult = 3;
                     }
@@ -86,7 +86,7 @@ namespace WelriVo
                 }
                 else
                 {
-                    if (!Validation.VerifyHPSignature(hpCommonDllPath))
+                    if (!Validation.VerifyHPSignature(hpsaCommandDllPath))
                     {
                         AssemblyValidationResult = 4;
                         return;
